@@ -1,0 +1,51 @@
+using UnityEngine;
+
+public enum ACHIEVEMENTS{
+	score1,
+	score2,
+	score3,
+	score4,
+	score5,
+	score6,
+	combo1,
+	combo2,
+	combo3,
+	combo4,
+	combo5,
+	combo6,
+	play1,
+	play2,
+	play3,
+	play4,
+	play5,
+	play6,
+	heal1,
+	heal2,
+	heal3,
+	heal4,
+	heal5,
+	heal6,
+	tree1,
+	tree2,
+	tree3,
+	tree4,
+	tree5,
+	tree6,
+	lucky1,
+	lucky2,
+	lucky3,
+	lucky4,
+	lucky5,
+	lucky6,
+	level1,
+	level2,
+	level3,
+	level4,
+	level5,
+	level6,
+	
+	/// <summary>
+	/// Count of achievements, not one itself; keep it last so it equals the number of entries.
+	/// </summary>
+	ACHIEVEMENT_NUM
+}

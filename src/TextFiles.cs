@@ -1,0 +1,15 @@
+using Drakkar;
+
+using UnityEngine;
+
+public class TextFiles : D_TextFiles
+{
+    /// <summary>
+    /// Joins the file name onto the app's persistent data folder with '/'. The name is not checked.
+    /// </summary>
+    public static string GetSandbox(string filename)
+    {
+        filename = Application.persistentDataPath + @"/" + filename;
+        return filename;
+    }
+}
