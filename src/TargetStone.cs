@@ -24,6 +24,8 @@ public class TargetStone : MonoBehaviour
 	{
 		_transform= transform;
 		_skin= GetComponent<Skin_Manager>();	
+		ShadowManager.ShadowModeEvent += ShadowMode;
+		ShadowManager.NormalModeEvent += NormalMode;
 		// Starts with the mark hidden so no spot shows lit before its first check.
 		Unsharpen();
 		mainCam= Camera.mainCamera;

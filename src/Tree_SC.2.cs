@@ -156,6 +156,7 @@ public class Tree_SC : State_Controller {
 
     public void GamecenterAuthenticate()
     {
+        Social.localUser.Authenticate(ProcessAuthentication);
     }
 
     private void ProcessAuthentication(bool success)
@@ -230,6 +231,7 @@ public class Tree_SC : State_Controller {
 
     public void GCSendScore()
     {
+        Social.ReportScore(Mathf.FloorToInt(Game.Score), GCLeaderboardID, ProcessReportScore);
     }
 
     private void ProcessReportScore(bool success)
@@ -248,6 +250,7 @@ public class Tree_SC : State_Controller {
 
     public void ShowLeaderboard()
     {
+        Social.ShowLeaderboardUI();
     }
 
     public void ShowAchievements()
@@ -308,9 +311,9 @@ public class Tree_SC : State_Controller {
 
     public void SetRecords()
     {
-        if (GameMode == GAMEMODE.CLASSIC)
+        if (GameMode == GAMEMODE.CHALLENGE)
         {
-            // Classic and Zen keep separate best scores. newRecord compares against the old best
+            // Challenge and Zen keep separate best scores. newRecord compares against the old best
             // before it is raised.
             newRecord = Mathf.FloorToInt(Game.Score) > Game.Stats.BestScore;
             Game.Stats.BestScore = Mathf.Max(Game.Stats.BestScore, Mathf.FloorToInt(Game.Score));
@@ -324,7 +327,7 @@ public class Tree_SC : State_Controller {
         Game.Stats.MaxCorrect = Mathf.Max(Game.Stats.MaxCorrect, Game.localMaxCorrect);
         Game.Stats.MaxErrors = Mathf.Max(Game.Stats.MaxErrors, Game.Errors);
 
-        if (GameMode == GAMEMODE.CLASSIC)
+        if (GameMode == GAMEMODE.CHALLENGE)
         {
             Game.Stats.MaxLevel = Mathf.Max(Game.Stats.MaxLevel, Game.CurrentLevel);
 
@@ -401,8 +404,8 @@ public class Tree_SC : State_Controller {
 
         Achievements.CheckScore();
 
-        // Level progression and record saving happen only in Classic-type levels.
-        if (Game.Type != Game.LEVELTYPE.Classic) return;
+        // Level progression and record saving happen only in Normal-type levels.
+        if (Game.Type != Game.LEVELTYPE.Normal) return;
 
         SetRecords();
 
@@ -414,7 +417,7 @@ public class Tree_SC : State_Controller {
             // ScoreCap.
             if (score > Levels[Game.CurrentLevel].ScoreCap + Game.lastLevelScore)
             {
-                if (Levels[Game.CurrentLevel].EndOfLevel == Game.MAJOR_LEVELS.Yes)
+                if (Levels[Game.CurrentLevel].EndOfLevel != Game.LEVELTYPE.Normal)
                 {
                     // Pieces are destroyed before the bonus level, so no stones remain when the
                     // state changes.
@@ -548,7 +551,7 @@ public class Tree_SC : State_Controller {
     void Save_Replay()
     {
         // Saving a checkpoint records the level and keeps the highest score reached at it.
-        if (GameMode == GAMEMODE.CLASSIC && IsCheckPoint())
+        if (GameMode == GAMEMODE.CHALLENGE && IsCheckPoint())
         {
             Game.Stats.ReplayLevel = Game.CurrentLevel;
 
@@ -560,7 +563,7 @@ public class Tree_SC : State_Controller {
     public void GoToBonusLevel()
     {
         Game.lastLevelScore = Mathf.FloorToInt(Game.Score);
-        Change_State((byte)GAMESTATES.BONUS_INTRO);
+        Change_State((byte)Tree_SM.STATES.BONUS_LEVEL);
     }
 
     public void ApplyLevelDetails()
@@ -573,7 +576,7 @@ public class Tree_SC : State_Controller {
             spawnType = Levels[Game.CurrentLevel].Spawn;
             Game.BonusActive = Levels[Game.CurrentLevel].HasBonus;
 
-            if (GameMode == GAMEMODE.CLASSIC)
+            if (GameMode == GAMEMODE.CHALLENGE)
             {
                 Game.GameSpeed = Levels[Game.CurrentLevel].GameSpeed;
                 SpawnFrequency = Levels[Game.CurrentLevel].SpawnFrequency;
@@ -593,7 +596,7 @@ public class Tree_SC : State_Controller {
             furtherLevels = Levels[9];
             spawnType = furtherLevels.Spawn;
 
-            if (GameMode == GAMEMODE.CLASSIC)
+            if (GameMode == GAMEMODE.CHALLENGE)
             {
                 // The speed grows by 0.003 per level past 9. For example, at level 109 it is base
                 // + 0.3.
@@ -704,7 +707,7 @@ public class Tree_SC : State_Controller {
         Shader.globalMaximumLOD = (int)Game.Stats.Lod;
     }
 
-    new public static void GetMsg(Tree_SM.sm_messaggi msg, State_Controller sender)
+    new public static void GetMsg(Tree_SM.sm_messaggi msg, State_Controller sender = null)
     {
         instance.Get_Msg((byte)msg, sender);
     }
@@ -1349,9 +1352,9 @@ public class Tree_SC : State_Controller {
 
     public void Handle_Death()
     {
-        // Classic ends the game when Balance reaches -0.2 or below. State 5 is the target passed
+        // Challenge ends the game when Balance reaches -0.2 or below. State 5 is the target passed
         // to Change_State.
-        if (GameMode == GAMEMODE.CLASSIC && Game.Balance <= -0.2f)
+        if (GameMode == GAMEMODE.CHALLENGE && Game.Balance <= -0.2f)
         {
             Change_State((byte)5);
         }

@@ -1,5 +1,8 @@
 using Drakkar;
 using UnityEngine;
+using Drakkar.Plugins.Facebook;
+using Drakkar.Plugins.Twitter;
+using Drakkar.RateApp;
 
 public class Tree_SM : StateMachine
 {
