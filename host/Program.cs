@@ -271,6 +271,10 @@ namespace Garden
 			put("sfx", Game.Stats.SfxVolume.ToString("0.00", CultureInfo.InvariantCulture));
 			put("tutorials", Game.Stats.Tutorials);
 			put("fb", Game.Stats.FB);
+			put("counters", "TreeRotations=" + Game.Stats.TreeRotations + " LuckyTests=" + Game.Stats.LuckyTests + " HealedStones=" + Game.Stats.HealedStones);
+			put("view", "shader=" + Shader.globalMaximumLOD + string.Concat(Engine.Objects.Where(g => g.GetComponent<ShadowManager>() != null).Select(g => " " + g.name + "=" + g.camera.enabled))
+				+ string.Concat(Engine.Objects.Where(g => g.GetComponent<RenderLOD>() != null).Select(g => " " + g.name + "=" + g.renderer.enabled))
+				+ (AchieView.instance != null ? " scroller=" + AchieView.instance.scroller.localPosition.y.ToString("0.00", CultureInfo.InvariantCulture) : ""));
 			if (tree != null && tree.TreeModel != null)
 				put("rotation", tree.TreeModel.rotation.eulerAngles.y.ToString("0.0", CultureInfo.InvariantCulture));
 			List<D_DrakkarGUI> shown = ShownGUIs().ToList();

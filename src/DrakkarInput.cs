@@ -740,6 +740,7 @@ public static class DrakkarInput
 			{
 				spr.clicked = true;
 				drag = (Vector2.zero);
+				clicked[i] = false;
 				spr.touchID = t;
 				return v;
 			}
