@@ -66,7 +66,7 @@ namespace Garden
 			Achi_Show show = banner.gameObject.AddComponent<Achi_Show>();
 			show.ShowCurve = Curve(0, 0, 1, 1);
 			show.HideCurve = Curve(0, 0, 1, 1);
-			show.bundle = "com.velnevel.zentraining.";
+			show.bundle = "garden.achievements.";
 
 			// The scroll comes last of the GUIs and before the tree: the tree's first state opens it.
 			DrakkarGUI scroll = Gui("GUI_Scroll", false, 30, Two(Plain("scrollBack", 0, 0, 640, 960)),

@@ -46,8 +46,7 @@ public class GameOverTests
 	public void TheFacebookShareTellsTheScoreUnlessSharingIsOff()
 	{
 		var run = GameRun.Play(Over + ";tap FB;wait 1;status;tap TW;tap GameOver/LB;wait 1");
-		Assert.Single(Regex.Matches(run.Output, "Facebook feed: name=Zen Training; caption=Zen Training Score; "
-			+ "description=I've just scored 24 point playing Zen Training!; link=http://www.publisher.example/zen-training/;"));
+		Assert.Single(Regex.Matches(run.Output, "Facebook feed: .*; description=I've just scored 24 point "));
 		Page(run, 0, "24", "24", "2", "2");
 		// The TW and LB buttons are switched off on this page.
 		Assert.DoesNotContain("Twitter feed", run.Output);

@@ -27,8 +27,8 @@ public class SocialTests
 	public void ATweetSignsInPostsOnceAndClearsTheFeed()
 	{
 		InProcess.Play("wait 1");
-		var feed = new TwitterFeed { text = "I've just scored 24 point playing Zen Training! #zentraining", link = "http://zen.example/" };
-		const string shown = "Twitter feed: text=I've just scored 24 point playing Zen Training! #zentraining; link=http://zen.example/; picture=\n";
+		var feed = new TwitterFeed { text = "I've just scored 24 points", link = "http://game.example/" };
+		const string shown = "Twitter feed: text=I've just scored 24 points; link=http://game.example/; picture=\n";
 		Assert.False(Twitter.IsAuthenticated());
 		Assert.Equal(shown, InProcess.Capture(() => TwitterComponent.TwitterWantToPostFeed(feed)));
 		Assert.True(Twitter.IsAuthenticated());
@@ -52,18 +52,19 @@ public class SocialTests
 		InProcess.Play("wait 1;tap Resume;wait 3;tap Play;wait 1;tap Challenge;wait 5.5;drag 405 600 234 600 0.5;wait 40"
 			+ ";tap Exit;wait 1;tap No;wait 1", data);
 		Assert.Equal(Game.GAMESTATES.GameOver, Game.State);
-		Assert.Equal("Leaderboard com.velnevel.gcl.zentraining: 24\n", InProcess.Capture(Social.ShowLeaderboardUI));
+		Assert.Equal("Leaderboard " + Tree_SC.instance.GCLeaderboardID + ": 24\n", InProcess.Capture(Social.ShowLeaderboardUI));
 
 		// A new session whose server has heal1 done and tree1 half done: play1, unlocked here, is reported.
 		Social.Active = new Local();
 		Social.localUser.authenticated = true;
-		Social.Active.ReportProgress("com.velnevel.zentraining.heal1", 100, ok => { });
-		Social.Active.ReportProgress("com.velnevel.zentraining.tree1", 50, ok => { });
+		string bundle = Achi_Show.instance.bundle;
+		Social.Active.ReportProgress(bundle + "heal1", 100, ok => { });
+		Social.Active.ReportProgress(bundle + "tree1", 50, ok => { });
 		InProcess.Play("wait 1", data);
 		IAchievement[] server = null;
 		Social.Active.LoadAchievements(a => server = a);
 		Assert.Equal(new[] { "heal1 100", "tree1 50", "play1 100" },
-			server.Select(a => a.id.Substring("com.velnevel.zentraining.".Length) + " " + a.percentCompleted));
+			server.Select(a => a.id.Substring(bundle.Length) + " " + a.percentCompleted));
 		Assert.True(Game.Achievements[(int)ACHIEVEMENTS.heal1]);
 		Assert.False(Game.Achievements[(int)ACHIEVEMENTS.tree1]);
 	}
