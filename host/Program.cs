@@ -184,7 +184,7 @@ namespace Garden
 		static Sprite FindSprite(string name)
 		{
 			int slash = name.IndexOf('/');
-			IEnumerable<D_DrakkarGUI> guis = ShownGUIs().OrderBy(g => g.Focus ? 0 : 1);
+			IEnumerable<D_DrakkarGUI> guis = D_DrakkarGUI.ShownGUIs().OrderBy(g => g.Focus ? 0 : 1);
 			if (slash >= 0)
 			{
 				string gui = name.Substring(0, slash);
@@ -196,11 +196,6 @@ namespace Garden
 					if (s.name == name)
 						return s;
 			throw new ArgumentException(slash >= 0 ? "no GUI holds that sprite" : "no shown GUI holds '" + name + "'");
-		}
-
-		static IEnumerable<D_DrakkarGUI> ShownGUIs()
-		{
-			return D_DrakkarGUI.ShownGUIs();
 		}
 
 		// The screen point of the first active object whose name starts with the given one, through the main camera.
@@ -277,7 +272,7 @@ namespace Garden
 				+ (AchieView.instance != null ? " scroller=" + AchieView.instance.scroller.localPosition.y.ToString("0.00", CultureInfo.InvariantCulture) : ""));
 			if (tree != null && tree.TreeModel != null)
 				put("rotation", tree.TreeModel.rotation.eulerAngles.y.ToString("0.0", CultureInfo.InvariantCulture));
-			List<D_DrakkarGUI> shown = ShownGUIs().ToList();
+			List<D_DrakkarGUI> shown = D_DrakkarGUI.ShownGUIs().ToList();
 			foreach (D_DrakkarGUI g in shown)
 				put("gui", g.name + (g.Focus ? "*" : ""));
 			foreach (D_DrakkarGUI g in shown)

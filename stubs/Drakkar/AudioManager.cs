@@ -91,12 +91,5 @@ namespace Drakkar
 			if (Has(channel))
 				Volumes[channel] = Mathf.Clamp01(volume);
 		}
-
-		/// <summary>What the channel would be heard at: channel volume, the sound's own and its type's.</summary>
-		public float Loudness(int channel)
-		{
-			SoundFX s = Has(channel) ? Playing[channel] : null;
-			return s == null ? 0f : Volumes[channel] * s.volume * GetTypeVolume(s.type);
-		}
 	}
 }

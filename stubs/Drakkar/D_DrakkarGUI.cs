@@ -44,8 +44,6 @@ namespace Drakkar
 			set { cameraSize = value; }
 		}
 
-		public float Alpha { get { return alpha; } }
-		public bool Render { get { return render; } }
 		public bool IsShown { get { return this && gameObject.active && render && alpha > 0f; } }
 
 		/// <summary>The sprites by name, built from Sprites on first use (so it answers from any Awake).</summary>
@@ -65,8 +63,6 @@ namespace Drakkar
 				return table;
 			}
 		}
-
-		public static D_DrakkarGUI[] Shown { get { return ShownGUIs().ToArray(); } }
 
 		public static IEnumerable<D_DrakkarGUI> ShownGUIs()
 		{

@@ -38,8 +38,6 @@ namespace Drakkar
 		State_Controller controller;
 
 		public byte CurrentState { get { return current; } }
-		public int StateCount { get { return states.Length; } }
-		public bool Booted { get { return booted; } }
 
 		public State_Controller sc
 		{
