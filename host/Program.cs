@@ -161,6 +161,8 @@ namespace Garden
 			Step();
 			Touch(p, TouchPhase.Ended, Vector2.zero);
 			Step();
+			// A lifted finger leaves at least one frame with no touch before the next comes down.
+			Step();
 		}
 
 		static void Drag(Vector2 from, Vector2 to, float seconds)
@@ -177,6 +179,7 @@ namespace Garden
 				last = p;
 			}
 			Touch(to, TouchPhase.Ended, Vector2.zero);
+			Step();
 			Step();
 		}
 

@@ -198,6 +198,7 @@ public class Game
 		CorrectTriple =
 		CorrectDouble =
 		Correct = 0;
+		ComboCorrect = lastComboCorrect = localMaxCorrect = 0;
 		Score = 0;
 		Errors = 0;
 		

@@ -656,6 +656,7 @@ public class Tree_SC : State_Controller {
     void ShowNewLevel(float t)
     {
         // The message shrinks from 1.25 to 1 while the curve sets its alpha.
+        s_NewLevel.SetEnable(true);
         s_NewLevel.SetScale(1f + (1f - t ) * 0.25f, 1f + (1f - t) * 0.25f);
         s_NewLevel.SetAlpha(MessageCurve.Evaluate(1f-t));
     }

@@ -213,6 +213,7 @@ public class Tree_SM : StateMachine
     {
         D_DrakkarGUI.Table["Stats"].Focus = true;
         D_DrakkarGUI.Table["GameOver"].Focus = true;
+        tree.SetVolumes();
     }
 
     void FirstBoot()
@@ -360,6 +361,8 @@ public class Tree_SM : StateMachine
         Game.Reset();
         Game.State = Game.GAMESTATES.Play;
         Game.Type = Game.LEVELTYPE.Normal;
+        tree.lastUnforseenTime = 0f;
+        tree.nextUnforseenTime = 0f;
         tree.UpdateScore();
 
         Debug.Log("game reset");

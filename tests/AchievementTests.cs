@@ -39,10 +39,13 @@ public class AchievementTests
 	{
 		// Tutorials off: the first bonus stone's hint would stop the stones.
 		var run = GameRun.Play("wait 1;tap Resume;wait 3;tap Options;wait 1;tap Tut_Toggle;tap Resume;wait 1;tap Play;wait 1"
-			+ ";tap Challenge;wait 3;key L;key L;key L;key L;key L" + Seconds(20) + ";tap Achi;wait 1;status");
-		Assert.Equal(new[] { "DEATH", "5" }, new[] { run.Get("Tree_SM"), run.Get("level") });
+			+ ";tap Challenge;wait 3;key L;key L;key L;key L;key L" + Seconds(20) + ";tap Achi;wait 1;status"
+			+ ";tap Achievements/Exit;wait 1;tap Retry;wait 3;key L;key L;key L;key L;wait 5;status");
+		Assert.Equal(new[] { "DEATH", "5" }, new[] { run.Get("Tree_SM", -2), run.Get("level", -2) });
 		Assert.Equal(new[] { "Welcome", "Challenger" }, Banners(run, 0));
-		Assert.Equal("2/42", run.Text("Achievements/Count"));
+		Assert.Equal("2/42", run.Text("Achievements/Count", -2));
+		// After Retry the bonus stones' schedule starts over with the new run.
+		Assert.Contains(run.All("stone"), s => s.StartsWith("Unforseen"));
 
 		run.Run("wait 4;tap Play;wait 1;tap Zen;wait 3;key K;wait 1;status;key back;wait 1;tap Exit;wait 1;tap Yes;wait 5"
 			+ ";tap Stats;wait 1;tap Achi;wait 1;status");

@@ -18,7 +18,7 @@ public class BonusRoundTests
 			if (t.Contains(',')) return "touch " + t.Replace(',', ' ');
 			if (t[0] != '+' && t[0] != '-') return "frames " + t;
 			int k = int.Parse(t), x = 320 - 86 * k;
-			return $"drag {x} 750 {x + 171 * k} 750 {dragSeconds};frames 3";
+			return $"drag {x} 750 {x + 171 * k} 750 {dragSeconds};frames 2";
 		}));
 	}
 
@@ -26,7 +26,7 @@ public class BonusRoundTests
 	static GameRun Round(int level, string lead, string round, string dragSeconds = "0.6", string mode = "Challenge")
 	{
 		string keys = string.Concat(Enumerable.Repeat(";key L", level));
-		var run = GameRun.Play("wait 1;tap Resume;wait 3;tap Play;wait 1;tap " + mode + ";wait 5.5" + keys + ";" + Plan(lead, dragSeconds) + ";wait 3.5;status;tap Resume;wait 1;status;" + round);
+		var run = GameRun.Play("wait 1;tap Resume;wait 3;tap Play;wait 1;tap " + mode + ";wait 5.5" + keys + ";" + Plan(lead, dragSeconds) + ";wait 3.5;status;tap Resume;frames 59;status;" + round);
 		Assert.Equal("", run.Errors);
 		Assert.Contains("Tree_SM: PLAY -> BONUS_LEVEL", run.Output);
 		Assert.Equal("Bonus", run.Get("Game.State", 0));
@@ -85,7 +85,7 @@ public class BonusRoundTests
 	[Fact]
 	public void ColorCollectorSendsOneColourAndPaysTenAMatch()
 	{
-		var run = Round(3, "420 +2 126 -2 126 -2 126 +1 12 +1 102 +1 96 +2 102 492,174 24 -1 66 +2",
+		var run = Round(3, "420 +2 126 -2 126 -2 126 +1 12 +1 102 +1 96 +2 102 492,174 23 -1 66 +2",
 			Plan("108 s -1 48 +1 54 s -1 36 s -1 42 +2 204 s -2 126 s +2 210 -1 18") + Payout);
 		Assert.Contains("BONUS_LEVEL -> BONUSLEVEL_1COLOR", run.Output);
 		Assert.Equal("Single_Color", run.Get("Game.Type", 0));
@@ -101,8 +101,8 @@ public class BonusRoundTests
 	[Fact]
 	public void StoneHealerCountsFullyHealedTriplesOnly()
 	{
-		var run = Round(5, "126 492,189 114 -1",
-			"frames 78;status;" + Plan("492,186 148,189 6 320,178 84 492,183 6 320,171") + ";frames 990" + Payout);
+		var run = Round(5, "126 492,189 113 -1",
+			"frames 78;status;" + Plan("492,186 148,189 4 320,178 83 492,183 5 320,171") + ";frames 989" + Payout);
 		Assert.Contains("BONUS_LEVEL -> BONUSLEVEL_TAPHEAL", run.Output);
 		Assert.Equal("Tap_To_Heal", run.Get("Game.Type", 0));
 		Assert.True(run.Shows("StoneHealer", 0));
@@ -115,8 +115,8 @@ public class BonusRoundTests
 	[Fact]
 	public void ColorSwitchCountsTriplesTappedToTheirColours()
 	{
-		var run = Round(7, "96 -1 60 148,186 6 320,189 78 -1 30 492,184 12 -1 96 -1 12 148,179 42 +2 126 -2 30 492,179 24",
-			Plan("108 492,211 148,215 12 320,211 138 492,209 148,211") + ";frames 2106" + Payout);
+		var run = Round(7, "96 -1 60 148,186 5 320,189 77 -1 30 492,184 11 -1 96 -1 12 148,179 41 +2 126 -2 30 492,179 23",
+			Plan("108 492,211 148,215 10 320,211 137 492,209 148,211") + ";frames 2104" + Payout);
 		Assert.Contains("BONUS_LEVEL -> BONUSLEVEL_TAPCHANGE", run.Output);
 		Assert.Equal("Tap_To_Change", run.Get("Game.Type", 0));
 		Assert.True(run.Shows("ColorSwitch", 0));
@@ -127,7 +127,7 @@ public class BonusRoundTests
 	[Fact]
 	public void SlotMachineSpinsOnATapAndPaysAThousand()
 	{
-		var run = Round(9, "78 -1 492,267 54 148,188 18 +1 24 148,181 54 148,186 -2 6 -1 148,249 48 320,187 +2 6 -1 492,261 148,268 36 492,188 42 +2 90 320,187 90 -2",
+		var run = Round(9, "78 -1 492,267 53 148,188 17 +1 24 148,181 53 148,186 34 -1 148,249 47 320,187 34 -1 492,261 148,268 34 492,188 41 +2 90 320,187 89 -2",
 			"touch 320 700;status;wait 12;status;wait 2;status", "0.4");
 		Assert.Contains("BONUS_LEVEL -> BONUSLEVEL_LUCKY_1", run.Output);
 		Assert.Equal("Slot_Machine", run.Get("Game.Type", 0));
@@ -146,7 +146,7 @@ public class BonusRoundTests
 	[Fact]
 	public void SlotMachineMissPaysNothingAndReturns()
 	{
-		var run = Round(9, "192 -1 492,263 144 +1 148,261 150 148,181 -2 -2 48 148,175 78 +1 18 148,183 12 +2 126 +2 320,236 150 492,179 148,183 162",
+		var run = Round(9, "192 -1 492,263 143 +1 148,261 149 148,181 40 -2 48 148,175 77 +1 18 148,183 11 +2 126 +2 320,236 149 492,179 148,183 160",
 			"touch 320 700;status;wait 14;status", mode: "Zen");
 		Assert.Equal("BONUSLEVEL_LUCKY_2", run.Get("Tree_SM", 2));
 		Assert.Contains("BONUSLEVEL_LUCKY_2 -> BONUSLEVEL_LUCKY_3", run.Output);

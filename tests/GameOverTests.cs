@@ -23,7 +23,8 @@ public class GameOverTests
 		Assert.Equal("7", run.Get("errors", 0));
 		Assert.Contains("Tree_SM: DEATH -> FADE_TO_RETRY", run.Output);
 		Assert.Equal(new[] { "PLAY", "CHALLENGE", "0", "0" }, new[] { "Tree_SM", "mode", "score", "errors" }.Select(k => run.Get(k, 1)));
-		Page(run, 2, "9", "24", "2", "2");
+		// The retried run's best combo is its own.
+		Page(run, 2, "9", "24", "1", "2");
 		Assert.DoesNotContain("Rate dialog", run.Output);
 		Assert.Equal("", run.Errors);
 	}

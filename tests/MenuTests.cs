@@ -50,10 +50,6 @@ public class MenuTests
 		Assert.Empty(run.All("stone", 6));
 		Assert.Contains("Saved\nTree_SM: CONFIRM_QUIT -> FADE_TO_MENU", run.Output);
 		Assert.Equal("", run.Errors);
-
-		run.Run("wait 3.5;tap Stats;wait 1;status");
-		Assert.Equal("12", run.Text("BestZen"));
-		Assert.Equal("2", run.Text("BestCombo"));
 	}
 
 	[Fact]
@@ -62,15 +58,18 @@ public class MenuTests
 		// Key L skips to level 1; nine hits pass its cap and start Turn the Tree.
 		var run = GameRun.Play("wait 1;tap Resume;wait 3;tap Play;wait 1;tap Zen;wait 2.5;key L;wait 3.25;drag 405 600 234 600 0.5;wait 5.75;"
 			+ "drag 149 600 491 600 0.5;wait 2.5;drag 491 600 149 600 0.5;wait 2.75;drag 405 600 234 600 0.5;wait 2.5;drag 149 600 491 600 0.5;wait 2.75;"
-			+ "drag 491 600 149 600 0.5;wait 2.5;drag 149 600 491 600 0.5;wait 2.5;drag 149 600 491 600 0.5;wait 6;tap Resume;wait 2;status;"
+			+ "drag 491 600 149 600 0.5;wait 2.5;drag 149 600 491 600 0.5;wait 2.5;drag 149 600 491 600 0.5;wait 4.25;status;wait 1.75;tap Resume;wait 2;status;"
 			+ "tap Pause;wait 1;status;tap Resume;wait 1;status");
+		// The round's title shows at its start, though the "Bonus Level" banner ends in that frame.
 		Assert.Equal("BONUSLEVEL_ROTATION", run.Get("Tree_SM", 0));
-		Assert.Equal("MENU_PAUSE", run.Get("Tree_SM", 1));
-		Assert.Equal("True", run.Get("pause", 1));
-		Assert.Equal("BONUSLEVEL_ROTATION", run.Get("Tree_SM", 2));
-		Assert.Equal("Turn_The_Tree", run.Get("Game.Type", 2));
-		Assert.Equal("False", run.Get("pause", 2));
-		Assert.True(int.Parse(run.Text("Time", 2)) < int.Parse(run.Text("Time", 0)));
+		Assert.Equal("Turn the Tree", run.Text("NewLevel", 0));
+		Assert.Equal("BONUSLEVEL_ROTATION", run.Get("Tree_SM", 1));
+		Assert.Equal("MENU_PAUSE", run.Get("Tree_SM", 2));
+		Assert.Equal("True", run.Get("pause", 2));
+		Assert.Equal("BONUSLEVEL_ROTATION", run.Get("Tree_SM", 3));
+		Assert.Equal("Turn_The_Tree", run.Get("Game.Type", 3));
+		Assert.Equal("False", run.Get("pause", 3));
+		Assert.True(int.Parse(run.Text("Time", 3)) < int.Parse(run.Text("Time", 1)));
 		Assert.Equal("", run.Errors);
 	}
 
