@@ -77,7 +77,7 @@ namespace Garden
 			anim.AddClip("open", 0.5f);
 			anim.AddClip("closed", 0.5f);
 			scroll.gameObject.AddComponent<Scroll_SC>();
-			scroll.gameObject.AddComponent<Scroll_SM>().InitialState = Scroll_SM.STATES.HIDE;
+			scroll.gameObject.AddComponent<Scroll_SM>();
 			ScrollDriver driver = scroll.gameObject.AddComponent<ScrollDriver>();
 			driver.ScrollSprite = "scroll";
 			driver.ScrollTracker = Tracker("ScrollTracker", scroll.transform, 0);
@@ -129,7 +129,6 @@ namespace Garden
 			cam.depth = depth;
 			DrakkarGUI gui = go.AddComponent<DrakkarGUI>();
 			gui.cam = cam;
-			gui.CameraSize = 480;
 			gui.ShownAtStart = shown;
 			gui.Sprites = new List<Sprite>(sprites);
 			return gui;

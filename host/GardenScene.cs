@@ -24,7 +24,6 @@ namespace Garden
 			cam.tag = "MainCamera";
 			Camera c = cam.AddComponent<Camera>();
 			c.fieldOfView = 50;
-			c.nearClipPlane = 0.3f;
 			c.farClipPlane = 100;
 
 			GameObject shadowCam = Obj("ShadowCamera", null, new Vector3(0, 8, -4));
@@ -63,7 +62,7 @@ namespace Garden
 			Rend(tree, tree1);
 			tree.AddComponent<Skin_Manager>().Skins = new Material[] { shadow, tree1, tree2 };
 			Tree_SC sc = tree.AddComponent<Tree_SC>();
-			tree.AddComponent<Tree_SM>().InitialState = Tree_SM.STATES.MAIN_MENU;
+			tree.AddComponent<Tree_SM>();
 			sc.TreeModel = tree.transform;
 			for (int t = 0; t < 5; t++)
 			{
@@ -166,9 +165,7 @@ namespace Garden
 			Rend(go, Mat(colour));
 			go.AddComponent<AudioSource>();
 			go.AddComponent<SphereCollider>().radius = 0.2f;
-			Rigidbody rb = go.AddComponent<Rigidbody>();
-			rb.isKinematic = true;
-			rb.useGravity = false;
+			go.AddComponent<Rigidbody>();
 			go.AddComponent<Skin_Manager>().Skins = new Material[] { shadow };
 			Piece p = go.AddComponent<Piece>();
 			p.type = type;
@@ -206,12 +203,12 @@ namespace Garden
 
 		static SoundFX Sfx(string name)
 		{
-			return new SoundFX { name = name, type = SoundFX.TYPE.Sfx, volume = 1 };
+			return new SoundFX { name = name, type = SoundFX.TYPE.Sfx };
 		}
 
 		static SoundFX Music(string name)
 		{
-			return new SoundFX { name = name, type = SoundFX.TYPE.Music, volume = 1 };
+			return new SoundFX { name = name, type = SoundFX.TYPE.Music };
 		}
 
 		// Pairs of time, value.

@@ -151,7 +151,6 @@ namespace Garden
 			t.deltaTime = Engine.FrameTime;
 			t.phase = phase;
 			t.fingerId = 0;
-			t.tapCount = 1;
 			Engine.Touches.Add(t);
 		}
 

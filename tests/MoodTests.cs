@@ -67,8 +67,8 @@ static class InProcess
 	public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 }
 
-// Job 24, in this process: the light, fog, skins, particles and loops the balance sets, and the shadow pass
-// between the shadow camera's OnPreRender and OnPostRender, cannot be seen from the host's status.
+// The mood the balance sets (light, fog, skins, particles and music loops) and the shadow pass between the
+// shadow camera's OnPreRender and OnPostRender, run in this process: the host's status cannot show them.
 [Collection("InProcess")]
 public class MoodTests
 {

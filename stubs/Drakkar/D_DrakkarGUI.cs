@@ -24,24 +24,20 @@ namespace Drakkar
 		public bool ShownAtStart = true;
 		public bool Focus = true;
 
-		float cameraSize;
 		float alpha = 1f;
 		bool render = true;
 		int fadeStamp;
 		Dictionary<string, Sprite> table;
 
-		/// <summary>Half the screen height in GUI units: the camera's orthographic size unless set.</summary>
+		/// <summary>Half the screen height in GUI units: the camera's orthographic size.</summary>
 		public float CameraSize
 		{
 			get
 			{
-				if (cameraSize > 0f)
-					return cameraSize;
 				if (cam && cam.orthographicSize > 0f)
 					return cam.orthographicSize;
 				return Screen.height * 0.5f;
 			}
-			set { cameraSize = value; }
 		}
 
 		public bool IsShown { get { return this && gameObject.active && render && alpha > 0f; } }

@@ -116,7 +116,6 @@ namespace Drakkar
 			bits = new bool[count];
 		}
 
-		public int Length { get { return bits.Length; } }
 
 		public bool this[int i]
 		{

@@ -14,8 +14,6 @@ namespace Drakkar
 		public Color color = Color.white;
 		public int CurrentFrame;
 
-		public SpriteState() { }
-
 		public SpriteState(Vector2 position, float sizeX, float sizeY)
 		{
 			Position = position;
@@ -59,8 +57,6 @@ namespace Drakkar
 		int lerpStamp;
 		D_DrakkarGUI childGUI;
 
-		public Sprite() { }
-
 		public Sprite(string name, Vector2 position, float sizeX, float sizeY)
 		{
 			this.name = name;
@@ -97,7 +93,6 @@ namespace Drakkar
 		public void SetFrame(int frame) { CurrentFrame = frame; }
 		public void SetUVScale(float x, float y) { UVScale = new Vector2(x, y); }
 		public void SetPosition(float x, float y) { Position = new Vector2(x, y); }
-		public void SetPosition(Vector2 p) { Position = p; }
 
 		public void SetState(int state)
 		{
@@ -213,10 +208,5 @@ namespace Drakkar
 		}
 
 		#endregion
-
-		public override string ToString()
-		{
-			return name;
-		}
 	}
 }

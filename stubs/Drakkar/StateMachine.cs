@@ -228,8 +228,6 @@ namespace Drakkar
 		StateMachine machine;
 		bool skinLooked, animLooked;
 
-		public State_Controller LastSender;
-
 		public Transform _transform { get { if (!cachedTransform) cachedTransform = transform; return cachedTransform; } }
 		public GameObject _gameObject { get { if (!cachedObject) cachedObject = gameObject; return cachedObject; } }
 
@@ -277,13 +275,11 @@ namespace Drakkar
 
 		public void Get_Msg(byte id, State_Controller sender)
 		{
-			LastSender = sender;
 			State_Machine.Get_Msg(id);
 		}
 
 		public void Get_Msg(string msg, State_Controller sender)
 		{
-			LastSender = sender;
 			State_Machine.Get_Msg(msg);
 		}
 	}

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Texture : Object { }
-
 	public class Shader : Object
 	{
 		internal static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
 		public static int globalMaximumLOD = int.MaxValue;
-		public static Shader Find(string name) => new Shader { name = name };
 		public static void SetGlobalMatrix(string name, Matrix4x4 m) { globals[name] = m; }
 		public static void SetGlobalVector(string name, Vector4 v) { globals[name] = v; }
 		public static void SetGlobalFloat(string name, float f) { globals[name] = f; }
@@ -24,23 +21,17 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		[NonSerialized] readonly Dictionary<string, object> props = new Dictionary<string, object>();
-		public Shader shader;
 		public Material() { name = "New Material"; }
-		public Material(Shader shader) : this() { this.shader = shader; }
 		public Material(Material source)
 		{
-			shader = source.shader;
 			name = source.name;
 			foreach (var kv in source.props) props[kv.Key] = kv.Value;
 		}
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-		public Texture mainTexture { get => props.TryGetValue("_MainTex", out object o) ? o as Texture : null; set => props["_MainTex"] = value; }
 		public void SetColor(string n, Color c) { props[n] = (Vector4)c; }
 		public Color GetColor(string n) => props.TryGetValue(n, out object o) && o is Vector4 v ? (Color)v : Color.white;
 		public void SetVector(string n, Vector4 v) { props[n] = v; }
 		public Vector4 GetVector(string n) => props.TryGetValue(n, out object o) && o is Vector4 v ? v : Vector4.zero;
-		public void SetFloat(string n, float f) { props[n] = f; }
-		public float GetFloat(string n) => props.TryGetValue(n, out object o) && o is float f ? f : 0f;
 	}
 
 	public static class RenderSettings
@@ -52,21 +43,9 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		internal Material shared;
-		[NonSerialized] bool instanced;
 		// Local space; bounds gives it through the transform.
 		internal Bounds localBounds;
 		public Material sharedMaterial { get => shared; set => shared = value; }
-		// The first use gives this renderer its own copy, as Unity does.
-		public Material material
-		{
-			get
-			{
-				if (!instanced && shared != null) shared = new Material(shared) { name = shared.name + " (Instance)" };
-				instanced = true;
-				return shared;
-			}
-			set { shared = value; instanced = true; }
-		}
 		// World space: the box of the local bounds' corners through the transform; setting it keeps the local ones.
 		public Bounds bounds
 		{
@@ -116,7 +95,7 @@ namespace UnityEngine
 		public float normalizedTime { get => length > 0 ? time / length : 0f; set => time = value * length; }
 	}
 
-	// Clips with a name and a length; the one playing advances its time each frame, held at the ends.
+	// Clips with a name and a length.
 	public class Animation : Behaviour
 	{
 		internal List<AnimationState> states = new List<AnimationState>();
@@ -127,8 +106,6 @@ namespace UnityEngine
 			if (s == null) states.Add(s = new AnimationState { name = name });
 			s.length = length;
 		}
-		public bool isPlaying => states.Exists(s => s.enabled);
-		public bool IsPlaying(string name) => this[name]?.enabled == true;
 		public bool Play(string name)
 		{
 			AnimationState s = this[name];
@@ -136,12 +113,6 @@ namespace UnityEngine
 			foreach (AnimationState o in states) if (o != s) { o.enabled = false; o.time = 0; }
 			s.enabled = true;
 			return true;
-		}
-		public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0; } }
-		internal void Advance(float dt)
-		{
-			foreach (AnimationState s in states)
-				if (s.enabled) s.time = Mathf.Clamp(s.time + dt * s.speed, 0f, Math.Max(s.length, 0f));
 		}
 	}
 }

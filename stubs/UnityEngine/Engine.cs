@@ -18,11 +18,8 @@ namespace UnityEngine
 		public static readonly List<Touch> Touches = new List<Touch>();
 		public static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
 		public static string ClickLabel;
-		public static Vector2? ClickPoint;
 		// The GUI.Button calls of the last frame: rect (top-left origin) and label.
 		public static readonly List<KeyValuePair<Rect, string>> GuiButtons = new List<KeyValuePair<Rect, string>>();
-		// What the scripts' messages and coroutines threw: written to standard error and skipped, as Unity does.
-		public static readonly List<Exception> Errors = new List<Exception>();
 
 		// Live scene objects in creation order: not prefabs, not destroyed.
 		public static IEnumerable<GameObject> Objects => all.Where(go => !IsPrefab(go)).ToArray();
@@ -47,7 +44,7 @@ namespace UnityEngine
 		// The object and its subtree are kept out of the loop, as an asset; Instantiate gives live clones.
 		public static void MarkPrefab(GameObject go) { go.prefab = true; }
 
-		// One frame: Start, triggers, Update, coroutines, animations, LateUpdate, cameras by depth
+		// One frame: Start, triggers, Update, coroutines, LateUpdate, cameras by depth
 		// (OnPreRender, OnPostRender), OnGUI; then a scene that Application.LoadLevel asked for.
 		public static void Frame()
 		{
@@ -66,8 +63,6 @@ namespace UnityEngine
 				Physics.Step();
 				Each("Update");
 				RunCoroutines();
-				foreach (GameObject go in Objects)
-					if (go._active && go.animation is Animation a && a._enabled) a.Advance(Time.deltaTime);
 				Each("LateUpdate");
 				var cameras = Objects.Where(go => go._active).Select(go => go.camera).Where(c => c != null && c._enabled);
 				foreach (Camera cam in cameras.OrderBy(c => c.depth).ToList())
@@ -83,7 +78,6 @@ namespace UnityEngine
 				Touches.Clear();
 				KeysDown.Clear();
 				ClickLabel = null;
-				ClickPoint = null;
 			}
 			if (pendingScene != null)
 			{
@@ -128,14 +122,13 @@ namespace UnityEngine
 			return methods[(type, name)] = m;
 		}
 
-		// An IEnumerator result (as from IEnumerator Start) runs as a coroutine.
 		static void Send(MonoBehaviour mb, string name, object arg)
 		{
 			MethodInfo m = FindMethod(mb.GetType(), name);
 			if (m == null) return;
 			try
 			{
-				if (m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null) is IEnumerator e) StartCoroutine(mb, e);
+				m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null);
 			}
 			catch (TargetInvocationException e) { Report(e.InnerException ?? e); }
 		}
@@ -146,9 +139,9 @@ namespace UnityEngine
 				if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed && go._active && (mb._enabled || !enabledOnly)) Send(mb, name, arg);
 		}
 
+		// What the scripts' messages and coroutines threw: written to standard error and skipped, as Unity does.
 		static void Report(Exception e)
 		{
-			Errors.Add(e);
 			Console.Error.WriteLine(e);
 		}
 
@@ -261,8 +254,7 @@ namespace UnityEngine
 			c.destroyed = true;
 		}
 
-		// Runs to its first yield at once, like Unity's; yield return null (or anything else) waits a frame,
-		// WaitForSeconds the time, a Coroutine its end, and an IEnumerator runs nested.
+		// Runs to its first yield at once, like Unity's; each yield waits a frame.
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
@@ -271,8 +263,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { owner = owner };
-			c.stack.Push(routine);
+			var c = new Coroutine { owner = owner, routine = routine };
 			Step(c);
 			if (!c.done) coroutines.Add(c);
 			return c;
@@ -285,41 +276,24 @@ namespace UnityEngine
 		static void Step(Coroutine c)
 		{
 			c.steppedFrame = FrameCount;
-			c.waitFor = null;
-			while (true)
-			{
-				IEnumerator top = c.stack.Peek();
-				bool more;
-				try { more = top.MoveNext(); }
-				catch (Exception e) { Report(e); c.done = true; return; }
-				if (c.done) return;
-				if (!more)
-				{
-					c.stack.Pop();
-					if (c.done = c.stack.Count == 0) return;
-					continue;
-				}
-				object y = top.Current;
-				if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
-				if (y is WaitForSeconds w) c.resumeAt = Time.time + w.seconds;
-				else if (y is Coroutine sub && !sub.done) c.waitFor = sub;
-				return;
-			}
+			bool more;
+			try { more = c.routine.MoveNext(); }
+			catch (Exception e) { Report(e); c.done = true; return; }
+			if (!more) c.done = true;
 		}
 		static void RunCoroutines()
 		{
 			foreach (Coroutine c in coroutines.ToArray())
-				if (!c.done && c.steppedFrame != FrameCount && (c.waitFor == null || c.waitFor.done) && c.resumeAt <= Time.time
-					&& !c.owner.destroyed && c.owner.attached._active && Live(c.owner.attached))
+				if (!c.done && c.steppedFrame != FrameCount && !c.owner.destroyed && c.owner.attached._active && Live(c.owner.attached))
 					Step(c);
 			coroutines.RemoveAll(c => c.done);
 		}
 
 		// Instantiate: the GameObject (of a component too) with its children and components; fields copied as
 		// Unity copies them, with references to parts of the original's subtree pointed at the clone's.
-		// The clone is a root at the original's world place (or the one given), live even when the original
+		// The clone is a root at the original's world place, live even when the original
 		// is a prefab, and wakes at once when active.
-		internal static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation)
+		internal static Object Clone(Object original)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -338,8 +312,8 @@ namespace UnityEngine
 				foreach (var kv in map)
 					if (kv.Key is Component from && !(from is Transform)) CopyFields(from, kv.Value, map, 0);
 				root.name = src.name + "(Clone)";
-				root.transform.lp = place ? position : src.transform.position;
-				root.transform.lr = place ? rotation : src.transform.rotation;
+				root.transform.lp = src.transform.position;
+				root.transform.lr = src.transform.rotation;
 			}
 			finally { hold--; }
 			Wake(made);

@@ -27,10 +27,8 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) => !Gone(o);
 		public override bool Equals(object o) => o is Object u ? this == u : o == null && destroyed;
 		public override int GetHashCode() => id;
-		public override string ToString() => name + " (" + GetType().FullName + ")";
 
-		public static Object Instantiate(Object original) => Engine.Clone(original, false, Vector3.zero, Quaternion.identity);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, true, position, rotation);
+		public static Object Instantiate(Object original) => Engine.Clone(original);
 		public static void Destroy(Object obj) { Engine.Destroy(obj); }
 	}
 
@@ -42,7 +40,6 @@ namespace UnityEngine
 		public int layer;
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -60,18 +57,14 @@ namespace UnityEngine
 			foreach (Transform c in _transform.children.ToArray()) c.gameObject.SetActiveRecursively(state);
 		}
 
-		public Component AddComponent(Type type) => Engine.AddComponent(this, type);
 		public T AddComponent<T>() where T : Component => (T)Engine.AddComponent(this, typeof(T));
 		public Component GetComponent(Type type) => components.Find(c => type.IsInstanceOfType(c) && !c.destroyed);
 		public T GetComponent<T>() where T : class => GetComponent(typeof(T)) as T;
 
 		public Renderer renderer => GetComponent<Renderer>();
 		public Camera camera => GetComponent<Camera>();
-		public Light light => GetComponent<Light>();
 		public AudioSource audio => GetComponent<AudioSource>();
-		public Animation animation => GetComponent<Animation>();
 		public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
-		public Collider collider => GetComponent<Collider>();
 		public Rigidbody rigidbody => GetComponent<Rigidbody>();
 	}
 
@@ -81,18 +74,13 @@ namespace UnityEngine
 		public GameObject gameObject => attached;
 		public Transform transform => attached?.transform;
 		public override string name { get => attached != null ? attached.name : ""; set { if (attached != null) attached.name = value; } }
-		public string tag { get => attached.tag; set => attached.tag = value; }
 
 		public Renderer renderer => attached.renderer;
 		public Camera camera => attached.camera;
-		public Light light => attached.light;
 		public AudioSource audio => attached.audio;
-		public Animation animation => attached.animation;
 		public ParticleSystem particleSystem => attached.particleSystem;
-		public Collider collider => attached.collider;
 		public Rigidbody rigidbody => attached.rigidbody;
 
-		public Component GetComponent(Type type) => attached.GetComponent(type);
 		public T GetComponent<T>() where T : class => attached.GetComponent<T>();
 	}
 
@@ -110,22 +98,12 @@ namespace UnityEngine
 		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 	}
 
-	public class YieldInstruction { }
-
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour owner;
-		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal float resumeAt;
-		internal Coroutine waitFor;
+		internal IEnumerator routine;
 		internal int steppedFrame;
 		internal bool done;
-	}
-
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]

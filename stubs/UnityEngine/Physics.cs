@@ -80,11 +80,8 @@ namespace UnityEngine
 		internal float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
 	}
 
-	// Settings only: nothing is simulated.
-	public class Rigidbody : Component
-	{
-		public bool isKinematic, useGravity = true;
-	}
+	// Nothing is simulated: one on either object lets the trigger messages through.
+	public class Rigidbody : Component { }
 
 	public static class Physics
 	{
@@ -110,8 +107,7 @@ namespace UnityEngine
 				if (cc <= 0 || disc < 0) continue;
 				float t = -b - (float)Math.Sqrt(disc);
 				if (t < 0 || t > distance || (any && t >= hitInfo.distance)) continue;
-				Vector3 n = (origin + d * t - c).normalized;
-				hitInfo = new RaycastHit { distance = t, normal = n, point = c + n * s.WorldRadius, collider = s };
+				hitInfo = new RaycastHit { distance = t, collider = s };
 				any = true;
 			}
 			return any;

@@ -22,7 +22,7 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Stationary, Ended }
 
 	// Position in pixels with the origin at the bottom left.
 	public struct Touch
@@ -31,16 +31,12 @@ namespace UnityEngine
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow, Menu = 319
+		Escape = 27, A = 97, K = 107, L
 	}
 
 	// What the host put in Engine.Touches and Engine.KeysDown for the frame being run.
@@ -125,7 +121,7 @@ namespace UnityEngine
 	}
 
 	// Each Button records its rect (top-left origin) and label for the host; the first one whose label
-	// the host clicked (Engine.ClickLabel), or that holds the point it clicked (Engine.ClickPoint), returns true.
+	// the host clicked (Engine.ClickLabel) returns true.
 	public static class GUI
 	{
 		static bool clickUsed;
@@ -134,8 +130,7 @@ namespace UnityEngine
 		{
 			Engine.GuiButtons.Add(new KeyValuePair<Rect, string>(position, text));
 			if (clickUsed) return false;
-			return clickUsed = (Engine.ClickLabel != null && Engine.ClickLabel == text)
-				|| (Engine.ClickPoint.HasValue && position.Contains(Engine.ClickPoint.Value));
+			return clickUsed = Engine.ClickLabel != null && Engine.ClickLabel == text;
 		}
 	}
 
