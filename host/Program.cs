@@ -158,10 +158,7 @@ namespace Garden
 		{
 			Touch(p, TouchPhase.Began, Vector2.zero);
 			Step();
-			Touch(p, TouchPhase.Ended, Vector2.zero);
-			Step();
-			// A lifted finger leaves at least one frame with no touch before the next comes down.
-			Step();
+			Lift(p);
 		}
 
 		static void Drag(Vector2 from, Vector2 to, float seconds)
@@ -177,8 +174,14 @@ namespace Garden
 				Step();
 				last = p;
 			}
-			Touch(to, TouchPhase.Ended, Vector2.zero);
+			Lift(to);
+		}
+
+		static void Lift(Vector2 p)
+		{
+			Touch(p, TouchPhase.Ended, Vector2.zero);
 			Step();
+			// A lifted finger leaves at least one frame with no touch before the next comes down.
 			Step();
 		}
 
