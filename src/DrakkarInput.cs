@@ -130,8 +130,8 @@ public static class DrakkarInput
 			}
 		}
 		
-		// Resets only sprites flagged as buttons when nothing was released on this frame.
-		if (s.IsButton) s.SetState(stateOFF);
+		// Resets only sprites flagged as buttons, and only when the last touch is not inside.
+		if (s.IsButton && !result) s.SetState(stateOFF);
 		
 		return false;
 	}

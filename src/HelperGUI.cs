@@ -4,7 +4,7 @@ using Drakkar.RateApp;
 public class HelperGUI : MonoBehaviour
 {
 	/// <summary>
-	/// Handlers are added in Start and never removed, so a destroyed object stays subscribed.
+	/// Handlers are added in Start and removed in OnDestroy.
 	/// </summary>
 	void Start ()
 	{
@@ -14,6 +14,15 @@ public class HelperGUI : MonoBehaviour
 		RateAppManager.buttonNeverPressedEvent += OnButtonNeverPressedEvent;
 		RateAppManager.dialogDidShowEvent += OnDialogDidShowEvent;
 		RateAppManager.resetSuccessfulEvent += OnResetSuccessfulEvent;
+	}
+	
+	void OnDestroy()
+	{
+		RateAppManager.buttonRatePressedEvent -= OnButtonRatePressedEvent;
+		RateAppManager.buttonLaterPressedEvent -= OnButtonLaterPressedEvent;
+		RateAppManager.buttonNeverPressedEvent -= OnButtonNeverPressedEvent;
+		RateAppManager.dialogDidShowEvent -= OnDialogDidShowEvent;
+		RateAppManager.resetSuccessfulEvent -= OnResetSuccessfulEvent;
 	}
 	
 

@@ -38,7 +38,7 @@ public class Piece : MonoBehaviour
 	internal BonusType Bonus;
 	
 	/// <summary>
-	/// Event handlers are added in Awake and never removed, so pooled reuse doesn't subscribe
+	/// Event handlers are added in Awake and removed in OnDestroy, so pooled reuse doesn't subscribe
 	/// twice.
 	/// </summary>
 	private void Awake()
@@ -55,6 +55,14 @@ public class Piece : MonoBehaviour
 		ShadowManager.NormalModeEvent += NormalMode;
 		
 		Tree_SC.Piece_BroadCast+=PieceBroadCast;
+	}
+	
+	private void OnDestroy()
+	{
+		ShadowManager.ShadowModeEvent -= ShadowMode;
+		ShadowManager.NormalModeEvent -= NormalMode;
+		
+		Tree_SC.Piece_BroadCast-=PieceBroadCast;
 	}
 	
 	private void OnEnable()

@@ -18,6 +18,12 @@ public class ShadowDebris : MonoBehaviour
 		ShadowManager.NormalModeEvent += NormalMode;
 	}
 	
+	private void OnDestroy()
+	{
+		ShadowManager.ShadowModeEvent -= ShadowMode;
+		ShadowManager.NormalModeEvent -= NormalMode;
+	}
+	
 	internal void ShadowMode()
 	{
 		_rend.sharedMaterial = ShadowMaterial;

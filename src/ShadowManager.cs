@@ -27,13 +27,12 @@ public class ShadowManager : MonoBehaviour
 	
 	private void OnPreRender()
 	{
-		// Throws if nothing has subscribed, because the event is invoked without a null check.
-		ShadowModeEvent();
+		if (ShadowModeEvent != null) ShadowModeEvent();
 	}
 	
 	private void OnPostRender()
 	{
-		NormalModeEvent();
+		if (NormalModeEvent != null) NormalModeEvent();
 	}
 	
 }

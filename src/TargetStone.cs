@@ -31,6 +31,12 @@ public class TargetStone : MonoBehaviour
 		mainCam= Camera.mainCamera;
 	}
 	
+	void OnDestroy()
+	{
+		ShadowManager.ShadowModeEvent -= ShadowMode;
+		ShadowManager.NormalModeEvent -= NormalMode;
+	}
+	
 	Vector3 rpos;
 	Camera mainCam;
 	void Update()
@@ -44,8 +50,8 @@ public class TargetStone : MonoBehaviour
 		if(!mainCam.enabled)
 			return;
 
-		// Camera-space position; the camera looks down negative z, so z above -0.2 means the spot
-		// is close to or behind the camera plane.
+		// Only the camera's rotation is applied (the position goes in with w 0): with the tree at the
+		// origin, z above -0.2 means the spot is on the camera's side of the trunk.
 		rpos = mainCam.worldToCameraMatrix * _transform.position;
 		
 		if(IsStone && rpos.z > -0.2f)

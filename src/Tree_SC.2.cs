@@ -723,6 +723,12 @@ public class Tree_SC : State_Controller {
         _skin.SetSkin(TreeSkin);
     }
 
+    void OnDestroy()
+    {
+        ShadowManager.ShadowModeEvent -= ShadowMode;
+        ShadowManager.NormalModeEvent -= NormalMode;
+    }
+
     public void SetupScreenAspect()
     {
         // Aspect ratios are checked in order. When several match, the last matching check wins.

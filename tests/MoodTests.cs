@@ -15,8 +15,6 @@ static class InProcess
 {
 	public static string Play(string commands, string dataPath = null)
 	{
-		if (Tree_SC.instance)
-			Tree_SC.instance.PieceBroadCastDestroy();
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath ?? Directory.CreateTempSubdirectory("garden-").FullName);
 		const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
 		typeof(PlayerPrefs).GetField("data", statics).SetValue(null, null);
@@ -178,5 +176,16 @@ public class MoodTests
 		Assert.Contains("DUE", lit);
 		Assert.All(lit, l => Assert.True(l == "" || l == "DUE", l));
 		Assert.Equal("", lit[^1]);
+	}
+
+	[Fact]
+	public void LoadingTheSceneAgainLeavesNoHandlerOnTheDestroyedObjects()
+	{
+		InProcess.Play("wait 1;tap Resume;wait 3;tap Play;wait 1;tap Zen;wait 4");
+		Engine.LoadScene("Garden");
+		Engine.Frame();
+		var handlers = new[] { (typeof(ShadowManager), "ShadowModeEvent"), (typeof(ShadowManager), "NormalModeEvent"), (typeof(Tree_SC), "Piece_BroadCast") }
+			.Select(e => (Delegate)e.Item1.GetField(e.Item2, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+		Assert.All(handlers.SelectMany(d => d?.GetInvocationList() ?? new Delegate[0]), h => Assert.True((UnityEngine.Object)h.Target, h.Method.Name));
 	}
 }
