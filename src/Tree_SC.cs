@@ -256,7 +256,7 @@ public class Tree_SC : State_Controller {
     public void ShowAchievements()
     {
         // Music is lowered to 0.2 of its volume while achievements are shown.
-        AudioManager.SetTypeVolume(SoundFX.TYPE.Music, Game.Stats.MusicVolume * BACK_TO_ORDER);
+        AudioManager.SetTypeVolume(SoundFX.TYPE.Music, Game.Stats.MusicVolume * 0.2f);
 
         D_DrakkarGUI.Table["Stats"].Focus = false;
         D_DrakkarGUI.Table["GameOver"].Focus = false;
@@ -853,7 +853,7 @@ public class Tree_SC : State_Controller {
                 // direction turns the tree. The upper bound of 1000 never limits it, because pos
                 // is a screen fraction.
                 if (Game.Type == Game.LEVELTYPE.Turn_The_Tree)
-                    delta = Mathf.Clamp(delta, 0f, LUCK_TEST_BONUS_POINTS);
+                    delta = Mathf.Clamp(delta, 0f, 1000f);
 
                 // Horizontal drag across the whole screen width, a pos delta of 1, turns the tree
                 // 270 degrees relative to the angle at touch-down.
@@ -862,9 +862,9 @@ public class Tree_SC : State_Controller {
                 currentRotationVelocity = delta * 270f;
 
 
-                // The tutorial hint fades only after an absolute drag velocity above 50, which is
-                // the value of BONUS_20X, so that small accidental moves do not dismiss it.
-                if (Game.Stats.Tutorials && Game.NeverRotated && Mathf.Abs(currentRotationVelocity) > BONUS_20X)
+                // The tutorial hint fades only after an absolute drag velocity above 50, so that
+                // small accidental moves do not dismiss it.
+                if (Game.Stats.Tutorials && Game.NeverRotated && Mathf.Abs(currentRotationVelocity) > 50f)
                 {
                     Game.NeverRotated = false;
                     Tweener.LerpCall(this, FadeRotationGizmos, HideRotationGizmos, 1f, null, TimeSlices.GUI);
@@ -901,7 +901,7 @@ public class Tree_SC : State_Controller {
 
                 // SmoothDamp overwrites currentRotationVelocity in pos units. It is scaled by 270
                 // afterwards to read in degrees, so it is in the same units as the drag branch.
-                lastrot = Mathf.SmoothDamp(lastrot, 0, ref currentRotationVelocity, BACK_TO_ORDER);
+                lastrot = Mathf.SmoothDamp(lastrot, 0, ref currentRotationVelocity, 0.2f);
                 currentRotationVelocity *= 270f;
             }
         }
@@ -1011,14 +1011,14 @@ public class Tree_SC : State_Controller {
                     lastFrameStill = 0;
 
                 if (Game.Type == Game.LEVELTYPE.Turn_The_Tree)
-                    delta = Mathf.Clamp(delta, 0f, LUCK_TEST_BONUS_POINTS);
+                    delta = Mathf.Clamp(delta, 0f, 1000f);
 
                 TreeModel.rotation = Quaternion.Euler(0, (rot + (delta * 270f)) % 360f, 0);
                 lastrot = pos - oldpos;
                 currentRotationVelocity = delta * 270f;
 
 
-                if (Game.Stats.Tutorials && Game.NeverRotated && Mathf.Abs(currentRotationVelocity) > BONUS_20X)
+                if (Game.Stats.Tutorials && Game.NeverRotated && Mathf.Abs(currentRotationVelocity) > 50f)
                 {
                     Game.NeverRotated = false;
                     Tweener.LerpCall(this, FadeRotationGizmos, HideRotationGizmos, 1f, null, TimeSlices.GUI);
@@ -1051,7 +1051,7 @@ public class Tree_SC : State_Controller {
                 rot += lastrot * 270f * DrakkarTime.DeltaTime() * 16f;
                 TreeModel.rotation = Quaternion.Euler(0f, rot % 360, 0f);
 
-                lastrot = Mathf.SmoothDamp(lastrot, 0, ref currentRotationVelocity, BACK_TO_ORDER * 0.75f);
+                lastrot = Mathf.SmoothDamp(lastrot, 0, ref currentRotationVelocity, 0.2f * 0.75f);
                 currentRotationVelocity *= 270f;
 
 
@@ -1746,7 +1746,7 @@ public class Tree_SC : State_Controller {
 
         // lastrot is kept at zero or above, matching the one-direction clamp on delta in this
         // level.
-        lastrot = Mathf.Clamp(lastrot, 0f, LUCK_TEST_BONUS_POINTS);
+        lastrot = Mathf.Clamp(lastrot, 0f, 1000f);
 
         if (currentRotationVelocity < -5f || lastrot > 0.1f)
         {
