@@ -56,7 +56,7 @@ public class Achi_Show : MonoBehaviour
 				{
 					instance.dic = DrakkarText.Tables["Achievements"];
 					// Only the first 42 rows of the table and the first 42 enum values are mapped.
-					instance.length = 42;
+					instance.length = (int)ACHIEVEMENTS.ACHIEVEMENT_NUM;
 					instance.AchiLookup = new int[instance.length];
 					
 					instance.conv = new Dictionary<string, int>();

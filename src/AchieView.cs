@@ -97,12 +97,12 @@ public class AchieView : MonoBehaviour {
 		instance.gui.FadeIn(0.2f);
 		int count_items = 0;
 		// The loop assumes exactly 42 rows; a shorter table would index past the arrays.
-		for ( i = 0 ; i < 42 ; i++ ) {
+		for ( i = 0 ; i < (int)ACHIEVEMENTS.ACHIEVEMENT_NUM ; i++ ) {
 			if (instance.Achi_bits[AchiLookup[i]])
 				count_items++;
 			items[i].update(instance.Achi_bits[AchiLookup[i]]);
 		}
-		instance.count.SetText( count_items.ToString().Trim() + "/" + 42.ToString().Trim() );
+		instance.count.SetText( count_items.ToString().Trim() + "/" + ((int)ACHIEVEMENTS.ACHIEVEMENT_NUM).ToString().Trim() );
 		Open = true;
 	}
 

@@ -348,7 +348,7 @@ public class Piece : MonoBehaviour
 				if(Game.Type == Game.LEVELTYPE.Normal)
 				{
 					// Healing scores 10 points and counts toward statistics only in Normal levels.
-					Game.Score+=10;
+					Game.Score+=Tree_SC.HEAL_SCORE;
 					
 					Game.Stats.HealedStones++;
 					Achievements.CheckStoneHealer();

@@ -24,21 +24,21 @@ public class Scroll_SC : State_Controller
 		{
 			D_DrakkarGUI.MainGUI.Focus = false; D_DrakkarGUI.MainGUI.FadeOut(0.2f,false);
 		}
-		instance.Change_State(2);
+		instance.Change_State((byte)Scroll_SM.STATES.SHOW);
 	}
 
 	public static void Close()
 	{
-		instance.Change_State(3);
+		instance.Change_State((byte)Scroll_SM.STATES.CLOSE);
 	}
 	
 	/// <summary>
-	/// Unlike Close, clears oldGui first, so state 3 sees no previous panel.
+	/// Unlike Close, clears oldGui first, so CLOSE sees no previous panel.
 	/// </summary>
 	public static void Hide()
 	{
 		instance.oldGui = null;
-		instance.Change_State(3);
+		instance.Change_State((byte)Scroll_SM.STATES.CLOSE);
 	}
 	
 	public static void Swap(DrakkarGUI child)
@@ -46,6 +46,6 @@ public class Scroll_SC : State_Controller
 		instance.oldGui = instance.currentGui;
 		instance.newchild = child;
 		// Forced change so the swap happens even during another transition.
-		instance.State_Machine.Force_Change_State(4);
+		instance.State_Machine.Force_Change_State((byte)Scroll_SM.STATES.SWAP);
 	}
 }

@@ -21,8 +21,8 @@ public class ShadowManager : MonoBehaviour
 	{
 
 		Shader.SetGlobalMatrix("_shadow",PMat*cam.worldToCameraMatrix);
-		// The shadow camera renders only when the global shader LOD is exactly 100.
-		cam.enabled= Shader.globalMaximumLOD == 100;
+		// The shadow camera renders only when the global shader LOD is exactly HIGH.
+		cam.enabled= Shader.globalMaximumLOD == (int)GFX_LOD.HIGH;
 	}
 	
 	private void OnPreRender()

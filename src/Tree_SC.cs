@@ -1290,7 +1290,7 @@ public class Tree_SC : State_Controller {
                             Game.Balance += PUSH_TO_ORDER;
                             // The score is scaled by mood. For example, Balance 0.2 with
                             // multiplier 1 gives 5 × 1.1 = 5.5 points.
-                            Game.Score += SINGLE_SCORE * (1f + 0.5f * Game.Balance) * Game.PointMultiplier;
+                            Game.Score += SINGLE_SCORE * (1f + SCORE_MOOD_BONUS * Game.Balance) * Game.PointMultiplier;
                             Game.ComboCorrect++;
                             Achievements.CheckCombo();
                             HandleComboCorrectBonus();
@@ -1302,7 +1302,7 @@ public class Tree_SC : State_Controller {
                             Game.Correct++;
                             Game.CorrectDouble++;
                             Game.Balance += PUSH_TO_ORDER * DOUBLE_MULTIPLIER;
-                            Game.Score += DOUBLE_SCORE * (1f + 0.5f * Game.Balance) * Game.PointMultiplier;
+                            Game.Score += DOUBLE_SCORE * (1f + SCORE_MOOD_BONUS * Game.Balance) * Game.PointMultiplier;
                             Game.ComboCorrect++;
                             Achievements.CheckCombo();
                             HandleComboCorrectBonus();
@@ -1359,11 +1359,10 @@ public class Tree_SC : State_Controller {
 
     public void Handle_Death()
     {
-        // Challenge ends the game when Balance reaches -0.2 or below. State 5 is the target passed
-        // to Change_State.
+        // Challenge ends the game when Balance reaches -0.2 or below.
         if (GameMode == GAMEMODE.CHALLENGE && Game.Balance <= -0.2f)
         {
-            Change_State((byte)5);
+            Change_State((byte)Tree_SM.STATES.DEATH);
         }
     }
 

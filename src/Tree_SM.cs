@@ -753,10 +753,10 @@ public class Tree_SM : StateMachine
         // The payout grows with each time this round has been played. For example, with
         // TurnTheTree at 2 and a counter of 4, the payout is (10+5*2)*4 = 80. TurnTheTree is
         // raised only after paying, so the first play uses a base of 10.
-        Game.Score += (10.0f + 5 * tree.TurnTheTree) * tree.currentBonusCounter;
+        Game.Score += (Tree_SC.TURN_THE_TREE_BONUS_POINTS + 5 * tree.TurnTheTree) * tree.currentBonusCounter;
         Game.lastLevelScore = Mathf.FloorToInt(Game.Score);
         tree.UpdateScore();
-        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (10.0f + 5 * tree.TurnTheTree)).ToString());
+        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (Tree_SC.TURN_THE_TREE_BONUS_POINTS + 5 * tree.TurnTheTree)).ToString());
         tree.FadeMultiplier();
 
         Tweener.DelayCall(tree, BackToPlay, 2.0f);
@@ -855,10 +855,10 @@ public class Tree_SM : StateMachine
 
         // Same payout rule as the rotation round, keyed on OneColor: OneColor at 1 and counter 6
         // gives (10+5)*6 = 90.
-        Game.Score += (10.0f + 5 * tree.OneColor) * tree.currentBonusCounter;
+        Game.Score += (Tree_SC.ONE_COLOR_BONUS_POINTS + 5 * tree.OneColor) * tree.currentBonusCounter;
         Game.lastLevelScore = Mathf.FloorToInt(Game.Score);
         tree.UpdateScore();
-        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (10.0f + 5 * tree.OneColor)).ToString());
+        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (Tree_SC.ONE_COLOR_BONUS_POINTS + 5 * tree.OneColor)).ToString());
         tree.FadeMultiplier();
 
         Tweener.DelayCall(tree, BackToPlay, 2.0f);
@@ -966,10 +966,10 @@ public class Tree_SM : StateMachine
 
         // Same payout rule keyed on StoneHealer; the amount is added to the score before
         // lastLevelScore is taken from it.
-        Game.Score += (10.0f + 5 * tree.StoneHealer) * tree.currentBonusCounter;
+        Game.Score += (Tree_SC.HEALER_BONUS_POINTS + 5 * tree.StoneHealer) * tree.currentBonusCounter;
         Game.lastLevelScore = Mathf.FloorToInt(Game.Score);
         tree.UpdateScore();
-        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (10.0f + 5 * tree.StoneHealer)).ToString());
+        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (Tree_SC.HEALER_BONUS_POINTS + 5 * tree.StoneHealer)).ToString());
         tree.FadeMultiplier();
 
         Tweener.DelayCall(tree, BackToPlay, 2.0f);
@@ -1075,10 +1075,10 @@ public class Tree_SM : StateMachine
 
         // Colour switch pays double the others' rates: with ColorSwitch at 1 and counter 3, the
         // payout is (20+10)*3 = 90.
-        Game.Score += (20.0f + 10 * tree.ColorSwitch) * tree.currentBonusCounter;
+        Game.Score += (Tree_SC.COLOR_SWITCH_BONUS_POINTS + 10 * tree.ColorSwitch) * tree.currentBonusCounter;
         Game.lastLevelScore = Mathf.FloorToInt(Game.Score);
         tree.UpdateScore();
-        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (20.0f + 10 * tree.ColorSwitch)).ToString());
+        tree.s_Combo.SetText("+" + (tree.currentBonusCounter * (Tree_SC.COLOR_SWITCH_BONUS_POINTS + 10 * tree.ColorSwitch)).ToString());
         tree.FadeMultiplier();
 
         Tweener.DelayCall(tree, BackToPlay, 2.0f);
@@ -2062,7 +2062,7 @@ public class Tree_SM : StateMachine
     {
         // DayCycle grows by 0.05 per second of game delta, so the light swings between 30-80 = -50
         // and 30+80 = 110 degrees of yaw. One full swing takes about 2π/0.05, roughly 126 seconds.
-        tree.DayCycle += DrakkarTime.DeltaTime() * 0.05f;
+        tree.DayCycle += DrakkarTime.DeltaTime() * Tree_SC.DAY_SPEED;
         tree.LightRotation.localRotation = Quaternion.Euler(0, 30 - 80 * Mathf.Cos(tree.DayCycle), 0);
     }
     #endregion
