@@ -55,7 +55,7 @@ public class AchieView : MonoBehaviour {
 	public static void Create ( Drakkar.BitArray bits , string table ) {
 		instance.Achi_bits = bits;
 		Dictionary<string,string>[] items_text = DrakkarText.Tables[table];
-		Dictionary<string,int> list = new Dictionary<string,int>();
+		Dictionary<string,int> enumIndexByName = new Dictionary<string,int>();
 		int len = items_text.Length;
 		items = new AchiItem[len];
 		instance.Ysize = 0;
@@ -68,13 +68,13 @@ public class AchieView : MonoBehaviour {
 		// Enum names are keyed by position, so the enum must have at least as many members as the
 		// table has rows.
 		for ( i = 0 ; i < len ; i++ ) {
-			list.Add( ((ACHIEVEMENTS)i).ToString(), i );
+			enumIndexByName.Add( ((ACHIEVEMENTS)i).ToString(), i );
 		}
 		Name_Index.Clear();
 		for ( i = 0 ; i < len ; i++ ) {
 			// Maps each table row to its ACHIEVEMENTS enum position by the trimmed "<id>"; an id
 			// with no matching enum name throws.
-			AchiLookup[i] = list[ items_text[i]["<id>"].ToString().Trim() ];
+			AchiLookup[i] = enumIndexByName[ items_text[i]["<id>"].ToString().Trim() ];
 			// A duplicate "<id>" in the table throws here.
 			Name_Index.Add(items_text[i]["<id>"].ToString().Trim(), i);
 		}

@@ -667,9 +667,9 @@ public static class DrakkarInput
 				// 0.25; otherwise it snaps to discrete steps.
 				if (spr.UseFrames && (spr.States[1].CurrentFrame - spr.States[0].CurrentFrame) > 0 && discrete > 0)
 				{
-					float v2 = 1 + spr.States[1].CurrentFrame - spr.States[0].CurrentFrame;
-					float d = (1f/(v2 -1 ));
-					v = Mathf.RoundToInt(Mathf.Lerp(0, v2-1, v)) * d ;
+					float frameCount = 1 + spr.States[1].CurrentFrame - spr.States[0].CurrentFrame;
+					float d = (1f/(frameCount -1 ));
+					v = Mathf.RoundToInt(Mathf.Lerp(0, frameCount-1, v)) * d ;
 				}
 				else
                 if (discrete > 1)
@@ -751,9 +751,9 @@ public static class DrakkarInput
 				
 				if (spr.UseFrames && (spr.States[1].CurrentFrame - spr.States[0].CurrentFrame) > 0 && discrete > 0)
 				{
-					float v2 = 1 + spr.States[1].CurrentFrame - spr.States[0].CurrentFrame;
-					float d = (1f/(v2 -1 ));
-					v = Mathf.RoundToInt(Mathf.Lerp(0, v2-1, v)) * d ;
+					float frameCount = 1 + spr.States[1].CurrentFrame - spr.States[0].CurrentFrame;
+					float d = (1f/(frameCount -1 ));
+					v = Mathf.RoundToInt(Mathf.Lerp(0, frameCount-1, v)) * d ;
 				}
 				else
                 if (discrete > 1)
@@ -994,20 +994,20 @@ public static class DrakkarInput
 
         //Fix for two consecutive objects receiving the same touch, only the last object in the array will keep this touch.
         //If two objects share the same touch, we remove it from all of them.
-        if (dic == null) dic = new Dictionary<int, int>(sprs.Length);
-        else dic.Clear();
+        if (claimedTouchIDs == null) claimedTouchIDs = new Dictionary<int, int>(sprs.Length);
+        else claimedTouchIDs.Clear();
         for (j = maxIndex; j >= 0; j--)
         {
             if (sprs[j].clicked)
             {
-                if (dic.ContainsKey(sprs[j].touchID))
+                if (claimedTouchIDs.ContainsKey(sprs[j].touchID))
                 {
                     Debug.Log("gotcha!!!");
                     sprs[j].clicked = false;
                     sprs[j].touchID = -1;
                 }
                 else
-                    dic.Add(sprs[j].touchID, 0);
+                    claimedTouchIDs.Add(sprs[j].touchID, 0);
             }
         }
         return r;
@@ -1016,7 +1016,7 @@ public static class DrakkarInput
 	static float oldMouseX;
 	static float oldMouseY;
 	static bool rotating;
-	static Dictionary<int, int> dic;
+	static Dictionary<int, int> claimedTouchIDs;
 	#endregion
 
     /// <summary>

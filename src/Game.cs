@@ -165,7 +165,7 @@ public class Game
 		{
 			// The whole Statistics object is replaced, so any field missing from old save data
 			// takes its constructor default.
-			Stats = (Statistics)DrakkarXml.CryptedDeserialize<Statistics>(PlayerPrefs.GetString("data"),secretKey);
+			Stats = DrakkarXml.CryptedDeserialize<Statistics>(PlayerPrefs.GetString("data"),secretKey);
 			// Achievements are loaded after Stats on purpose, because building Stats resets the
 			// bits.
 			if(PlayerPrefs.HasKey("achi"))

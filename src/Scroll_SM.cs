@@ -54,7 +54,7 @@ public class Scroll_SM : StateMachine
 	void FirstBoot()
 	{
 		SC = sc as Scroll_SC;
-		// Publishes this panel as the shared instance so the static Swap and Open calls reach it.
+		// Publishes this panel as the shared instance so the static Show, Close, Hide and Swap calls reach it.
 		Scroll_SC.instance = SC;
 		
 		SC.gui = GetComponent<DrakkarGUI>();

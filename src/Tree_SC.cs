@@ -1168,7 +1168,7 @@ public class Tree_SC : State_Controller {
 
     public void RotateToStone()
     {
-        float obb = rotDegree;
+        float angle = rotDegree;
 
         if (!TreeRotation)
             return;
@@ -1176,11 +1176,11 @@ public class Tree_SC : State_Controller {
         // Near 360 the target angle for stone 0 is 0, so the angle is shifted into -36..0.
         // Otherwise the tree would spin almost a full turn backwards.
         if (frontStone == 0 && rotDegree >= 324f)
-            obb = rotDegree - 360f;
+            angle = rotDegree - 360f;
         // The step is proportional to the remaining angle times 3 per second, and it is clamped to
         // 8 degrees per frame. For example, an error of 20 degrees at 1/60 s gives a step of 1
         // degree.
-        currentDrag = (frontStone * 72 - obb) * 3f * DrakkarTime.DeltaTime();
+        currentDrag = (frontStone * 72 - angle) * 3f * DrakkarTime.DeltaTime();
         TreeModel.Rotate(0, Mathf.Clamp(currentDrag, -8f, 8f), 0);
         rotDegree = TreeModel.rotation.eulerAngles.y;
     }
@@ -1380,7 +1380,7 @@ public class Tree_SC : State_Controller {
                 return SpawnType.Triple;
         }
 
-        float tmp = UnityEngine.Random.value;
+        float roll = UnityEngine.Random.value;
         switch (spawnType)
         {
             case SpawnType.Center:
@@ -1395,14 +1395,14 @@ public class Tree_SC : State_Controller {
                 {
                     // With the 0.6 split, about 40% of spawns are doubles. The triple splits give
                     // roughly 30% triples, 33% doubles and 37% singles.
-                    return (tmp > MULTSPAWN_DOUBLE_SPLIT ? SpawnType.Double : SpawnType.Single);
+                    return (roll > MULTSPAWN_DOUBLE_SPLIT ? SpawnType.Double : SpawnType.Single);
                 }
             case SpawnType.Triple:
                 {
-                    if (tmp > MULTSPAWN_TRIPLE_SPLIT2)
+                    if (roll > MULTSPAWN_TRIPLE_SPLIT2)
                         return SpawnType.Triple;
                     else
-                        if (tmp > MULTSPAWN_TRIPLE_SPLIT1)
+                        if (roll > MULTSPAWN_TRIPLE_SPLIT1)
                             return SpawnType.Double;
                         else
                             return SpawnType.Single;
@@ -1501,8 +1501,8 @@ public class Tree_SC : State_Controller {
 
     public void Handle_Spawn()
     {
-        int[] tmp = new int[3];
-        int val = 0;
+        int[] offsets = new int[3];
+        int point = 0;
 
         Game.GameLife += DrakkarTime.DeltaTime();
         // The spawn timer runs faster with GameSpeed, and GameSpeedMod shortens the interval.
@@ -1529,10 +1529,10 @@ public class Tree_SC : State_Controller {
                     }
                 case SpawnType.Single:
                     {
-                        val = UnityEngine.Random.Range(0, 3);
-                        if (D_MainSpawner.spawn(ChoosePiece(), SpawnPoints[val]) != null)
+                        point = UnityEngine.Random.Range(0, 3);
+                        if (D_MainSpawner.spawn(ChoosePiece(), SpawnPoints[point]) != null)
                             SetupPiece();
-                        HandleUnforseen(val);
+                        HandleUnforseen(point);
                         break;
                     }
                 case SpawnType.Double:
@@ -1592,18 +1592,18 @@ public class Tree_SC : State_Controller {
 
                         if (Game.Type == Game.LEVELTYPE.Tap_To_Change)
                         {
-                            tmp[0] = UnityEngine.Random.Range(-2, 3);
-                            tmp[1] = UnityEngine.Random.Range(-2, 3);
-                            tmp[2] = UnityEngine.Random.Range(-2, 3);
+                            offsets[0] = UnityEngine.Random.Range(-2, 3);
+                            offsets[1] = UnityEngine.Random.Range(-2, 3);
+                            offsets[2] = UnityEngine.Random.Range(-2, 3);
                             // Each offset is -2..2, so indices run from 5 + (-1) - 2 = 2 up to 5 +
                             // 4 + 2 + 2 = 13, all inside the 20-entry table. Spawn point 1 gets
                             // the base colour, point 0 gets +1 and point 2 gets +2.
-                            if (D_MainSpawner.spawn(Pieces[CombinationTable[5 + CombinationStart + tmp[0]]], SpawnPoints[1]) != null)
-                                SetupPiece(-1, tmp[0]);
-                            if (D_MainSpawner.spawn(Pieces[CombinationTable[5 + CombinationStart + 1 + tmp[1]]], SpawnPoints[0]) != null)
-                                SetupPiece(0, tmp[1]);
-                            if (D_MainSpawner.spawn(Pieces[CombinationTable[5 + CombinationStart + 2 + tmp[2]]], SpawnPoints[2]) != null)
-                                SetupPiece(1, tmp[2]);
+                            if (D_MainSpawner.spawn(Pieces[CombinationTable[5 + CombinationStart + offsets[0]]], SpawnPoints[1]) != null)
+                                SetupPiece(-1, offsets[0]);
+                            if (D_MainSpawner.spawn(Pieces[CombinationTable[5 + CombinationStart + 1 + offsets[1]]], SpawnPoints[0]) != null)
+                                SetupPiece(0, offsets[1]);
+                            if (D_MainSpawner.spawn(Pieces[CombinationTable[5 + CombinationStart + 2 + offsets[2]]], SpawnPoints[2]) != null)
+                                SetupPiece(1, offsets[2]);
                         }
                         else
                         {

@@ -574,7 +574,7 @@ public class Tree_SM : StateMachine
     #region Bonus
     #region BonusLevels
     void BONUSLevel_StateEnter(){
-        byte num = 0;
+        byte bonusState = 0;
 
         tree.SetGraphics();
         DrakkarTime.SetPause(false);
@@ -643,11 +643,11 @@ public class Tree_SM : StateMachine
             case Game.LEVELTYPE.Random:
                 // The seed is rebuilt from whole seconds of real time, so two random bonuses
                 // started within the same second get the same seed and pick the same round.
-                UnityEngine.Random.seed = (int)12345 * Mathf.FloorToInt(Time.realtimeSinceStartup);
+                UnityEngine.Random.seed = 12345 * Mathf.FloorToInt(Time.realtimeSinceStartup);
                 // The int overload of Random.Range excludes the maximum, so this yields 7 to 11
                 // and is then used directly as a state number.
-                num = (byte)UnityEngine.Random.Range(7, 12);
-                Set_Timer_ChangeState(2, num);
+                bonusState = (byte)UnityEngine.Random.Range(7, 12);
+                Set_Timer_ChangeState(2, bonusState);
                 break;
         }
     }
