@@ -9,7 +9,6 @@ public class TextFiles : D_TextFiles
     /// </summary>
     public static string GetSandbox(string filename)
     {
-        filename = Application.persistentDataPath + @"/" + filename;
-        return filename;
+        return Application.persistentDataPath + "/" + filename;
     }
 }

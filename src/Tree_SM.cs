@@ -1517,7 +1517,7 @@ public class Tree_SM : StateMachine
 
         D_DrakkarGUI.currentGUI = D_DrakkarGUI.Table["Replay"];
         // The label is the localised continue text followed by the saved level number.
-        D_DrakkarGUI.SPRITE("From").SetText(DrakkarText.Tables["Menu"][0]["<continue>"] + string.Empty + Game.Stats.ReplayLevel.ToString().Trim());
+        D_DrakkarGUI.SPRITE("From").SetText(DrakkarText.Tables["Menu"][0]["<continue>"] + Game.Stats.ReplayLevel.ToString().Trim());
     }
 
     void playGame(float t)
